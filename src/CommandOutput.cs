@@ -1,0 +1,64 @@
+using System;
+using System.Diagnostics;
+using Serilog;
+
+namespace Monitor.Agent.Services.Linux;
+
+/// <summary>
+/// The standard output of a short-lived program, for the readers that parse a command's text.
+/// </summary>
+internal static class CommandOutput
+{
+    private static readonly TimeSpan CallTimeout = TimeSpan.FromSeconds(10);
+
+    /// <summary>
+    /// Runs <paramref name="fileName"/> and returns what it printed, or <c>null</c> when it cannot
+    /// start, fails without output, or does not finish in time.
+    /// </summary>
+    /// <param name="fileName">The program, found on PATH.</param>
+    /// <param name="arguments">Each goes to the program whole, tabs and newlines included.</param>
+    public static string? Run(string fileName, params string[] arguments)
+    {
+        // ArgumentList passes each argument as it is, with no quoting or splitting on whitespace.
+        var startInfo = new ProcessStartInfo(fileName, arguments)
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+            CreateNoWindow = true
+        };
+        try
+        {
+            using var process = Process.Start(startInfo);
+            if (process == null)
+            {
+                return null;
+            }
+
+            // Standard output is drained before waiting, so a full pipe cannot stall the program
+            // while it waits to be read.
+            var output = process.StandardOutput.ReadToEnd();
+            if (!process.WaitForExit(CallTimeout))
+            {
+                // Kill(true) ends the whole process tree, not just the program.
+                process.Kill(true);
+                Log.Warning("{Program} did not finish within {Timeout}s", fileName, CallTimeout.TotalSeconds);
+                return null;
+            }
+
+            // A non-zero exit that still printed something keeps it.
+            if (process.ExitCode != 0 && output.Length == 0)
+            {
+                Log.Warning("{Program} failed with exit code {ExitCode}", fileName, process.ExitCode);
+                return null;
+            }
+
+            return output;
+        }
+        catch (Exception ex)
+        {
+            Log.Warning(ex, "Could not run {Program}", fileName);
+            return null;
+        }
+    }
+}
