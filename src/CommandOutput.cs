@@ -19,7 +19,7 @@ internal static class CommandOutput
     /// <param name="arguments">Each goes to the program whole, tabs and newlines included.</param>
     public static string? Run(string fileName, params string[] arguments)
     {
-        // ArgumentList passes each argument as it is, with no quoting or splitting on whitespace.
+        // The arguments fill ArgumentList, which hands each one on as it is, never split on whitespace.
         var startInfo = new ProcessStartInfo(fileName, arguments)
         {
             RedirectStandardOutput = true,

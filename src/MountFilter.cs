@@ -34,7 +34,6 @@ internal static class MountFilter
         return drives.Where(drive =>
         {
             var type = format(drive);
-            // The size is read last, since a pseudo filesystem's may be costly or meaningless.
             if (type != null && !PseudoFilesystems.Contains(type) && size(drive) > 0)
             {
                 return true;
