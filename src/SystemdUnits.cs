@@ -56,7 +56,8 @@ internal static class SystemdUnits
 
     private static List<Unit> Units(string listUnitsJson)
     {
-        // Empty output means systemctl failed, which it has already logged.
+        // Empty output is no listing rather than unreadable JSON: systemctl failed, which
+        // CommandOutput has logged, or listed nothing.
         if (string.IsNullOrWhiteSpace(listUnitsJson))
         {
             return [];
