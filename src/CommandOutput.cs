@@ -35,9 +35,9 @@ internal static class CommandOutput
                 return null;
             }
 
-            // Standard output is drained before waiting, so a full pipe cannot stall the program
-            // while it waits to be read.
-            var output = process.StandardOutput.ReadToEnd();
+            // Standard output is read in the background while the wait runs, so neither a full pipe
+            // nor a program that stalls with its output open can outlast the timeout.
+            var reading = process.StandardOutput.ReadToEndAsync();
             if (!process.WaitForExit(CallTimeout))
             {
                 // Kill(true) ends the whole process tree, not just the program.
@@ -46,6 +46,7 @@ internal static class CommandOutput
                 return null;
             }
 
+            var output = reading.Result;
             // A non-zero exit that still printed something keeps it.
             if (process.ExitCode != 0 && output.Length == 0)
             {

@@ -25,10 +25,17 @@ internal class LinuxProcessService : IInformationService<TaskInfo>
         {
             // ToList runs inside the try. Select is lazy, so without it a failure reading a
             // process would be thrown outside this catch.
-            return Process.GetProcesses().Select(process => new ProcessInfo
+            return Process.GetProcesses().Select(process =>
             {
-                Id = process.Id,
-                Name = process.ProcessName
+                // Each Process holds a handle until it is disposed, so it is released once read.
+                using (process)
+                {
+                    return new ProcessInfo
+                    {
+                        Id = process.Id,
+                        Name = process.ProcessName
+                    };
+                }
             }).ToList();
         }
         catch (Exception ex)

@@ -38,9 +38,9 @@ internal class LinuxSessionProbe : ISessionProbe
                 return string.Empty;
             }
 
-            // Standard output is drained before waiting, so a full pipe cannot stall who while it
-            // waits to be read.
-            var output = process.StandardOutput.ReadToEnd();
+            // Standard output is read in the background while the wait runs, so neither a full pipe
+            // nor a who that stalls with its output open can outlast the timeout.
+            var reading = process.StandardOutput.ReadToEndAsync();
             if (!process.WaitForExit(CallTimeout))
             {
                 // Kill(true) ends the whole process tree, not just who.
@@ -49,6 +49,7 @@ internal class LinuxSessionProbe : ISessionProbe
                 return string.Empty;
             }
 
+            var output = reading.Result;
             // A non-zero exit that still printed sessions keeps them.
             return process.ExitCode == 0 || output.Length > 0 ? output : string.Empty;
         }

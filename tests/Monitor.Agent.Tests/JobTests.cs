@@ -16,6 +16,9 @@ public class JobTests
         alice    pts/2        2026-12-14 10:02 (workstation)
         """;
 
+    /// <summary>While this file stands beside the recorded who, it prints and then stalls.</summary>
+    private static readonly string WhoStallFlag;
+
     static JobTests()
     {
         var root = AppContext.BaseDirectory;
@@ -26,7 +29,8 @@ public class JobTests
 
         var recorded = Directory.CreateTempSubdirectory("who-").FullName;
         var who = Path.Combine(recorded, "who");
-        File.WriteAllText(who, $"#!/bin/sh\ncat <<'EOF'\n{RecordedWho}\nEOF\n");
+        WhoStallFlag = Path.Combine(recorded, "stall");
+        File.WriteAllText(who, $"#!/bin/sh\ncat <<'EOF'\n{RecordedWho}\nEOF\n[ -e {WhoStallFlag} ] && sleep 30\n");
         File.SetUnixFileMode(who, UnixFileMode.UserRead | UnixFileMode.UserExecute);
         var path = Environment.GetEnvironmentVariable("PATH");
         Environment.SetEnvironmentVariable("PATH", $"{Path.Combine(root, "stubs")}:{recorded}:{path}");
@@ -99,5 +103,21 @@ public class JobTests
     public void LoggedInUsersEachOnceFromWho()
     {
         Assert.Equal(["alice", "bob"], new LinuxSessionProbe().LoggedInUsers());
+    }
+
+    [Fact]
+    public void LoggedInUsersGiveUpOnAWhoThatStalls()
+    {
+        File.Create(WhoStallFlag).Dispose();
+        try
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            Assert.Empty(new LinuxSessionProbe().LoggedInUsers());
+            Assert.InRange(clock.Elapsed.TotalSeconds, 0, 20);
+        }
+        finally
+        {
+            File.Delete(WhoStallFlag);
+        }
     }
 }
