@@ -9,7 +9,7 @@ namespace Monitor.Agent.Services.Linux;
 /// ("CPU           @ 2.40GHz"), so the value is taken from whichever entry carries one rather than
 /// assuming a particular processor's entry comes first.
 /// <para>
-/// Kept out of <see cref="CpuMetricsProvider"/> because assembling it is pure text work: the
+/// Kept out of <see cref="LinuxHardwareService"/> because assembling it is pure text work: the
 /// collector only supplies the file, which lets the parsing be tested off Linux against recorded
 /// <c>/proc/cpuinfo</c> samples of every layout cloud guests produce.
 /// </para>
